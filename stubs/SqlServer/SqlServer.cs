@@ -71,7 +71,8 @@ public static class SqlServer
                     reply.Write(Collation);
                     reply.Write(new byte[] { 0, 0xAD, 30, 0, 1, 0x74, 0, 0, 4, 10 });
                     reply.Write("SQL Server".ToCharArray());
-                    reply.Write(new byte[] { 10, 0, 0, 0, 0xFD, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 });
+                    reply.Write(new byte[] { 10, 0, 0, 0 });
+                    Done(reply, 0, 0);
                 }
                 else
                 {
@@ -168,9 +169,14 @@ public static class SqlServer
                 status = 2;
             }
         }
+        Done(reply, status, rows);
+    }
+
+    static void Done(BinaryWriter reply, short status, long rows)
+    {
         reply.Write((byte)0xFD);
         reply.Write(status);
-        reply.Write((short)0);
+        reply.Write((short)0); // current command
         reply.Write(rows);
     }
 
