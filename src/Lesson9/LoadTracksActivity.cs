@@ -5,9 +5,7 @@ using System.Linq;
 
 namespace Lesson9
 {
-    using System;
     using System.Activities;
-    using System.Collections.Generic;
     using ChinookEntityLibrary;
 
     /// <summary>
