@@ -19,7 +19,7 @@ namespace Lesson9
 
         protected override List<Track> Execute(CodeActivityContext context)
         {
-            List<Track> TrackList = new List<Track>();
+            List<Track> TrackList;
 
             int albumId = AlbumId.Get(context);
             // The context is disposed before returning, so the returned tracks are detached
